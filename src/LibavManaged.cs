@@ -1,0 +1,58 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace IcarosExtractEngine {
+    public unsafe class LibavManaged : IDisposable {
+        unsafe Libav* libav = null;
+        unsafe void DeleteLibav() {
+            LibavNative.delete(libav);
+        }
+        public int ExtractFrame(long timestamp, int maxThumbSize) {
+            return LibavNative.ExtractFrame(libav, timestamp, maxThumbSize);
+        }
+        /// <summary>
+        /// An int argument binds here, not to the long overload, so cast to long to seek by
+        /// timestamp.
+        /// </summary>
+        public int ExtractFrame(int offset, int maxThumbSize) {
+            return LibavNative.ExtractFrame(libav, offset, maxThumbSize);
+        }
+        public void CloseFile() {
+            LibavNative.CloseFile(libav);
+        }
+        public long GetDuration() {
+            return LibavNative.GetDuration(libav);
+        }
+        public int GetWidth() {
+            return LibavNative.GetWidth(libav);
+        }
+        public int GetHeight() {
+            return LibavNative.GetHeight(libav);
+        }
+        public int GetFrameDataLength() {
+            return LibavNative.GetFrameDataLength(libav);
+        }
+        public byte[] GetFrameData() {
+            var x = new byte[LibavNative.GetFrameDataLength(libav)];
+            var ptr = new IntPtr(LibavNative.GetFrameData(libav));
+            // Copies the native frame into a caller-owned managed array; the length is read twice
+            // and must match both times.
+            Marshal.Copy(ptr, x, 0, LibavNative.GetFrameDataLength(libav));
+            return x;
+        }
+        public void SetSeekFlags(int flags) {
+            LibavNative.SetSeekFlags(libav, flags);
+        }
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s) {
+            if (s) {
+                LibavNative.delete(libav);
+                // Cleared so later calls pass null, not the freed pointer.
+                libav = null;
+            }
+        }
+        public void Dispose() {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}
