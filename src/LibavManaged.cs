@@ -3,9 +3,12 @@ using System.Runtime.InteropServices;
 
 namespace IcarosExtractEngine {
     public unsafe class LibavManaged : IDisposable {
-        unsafe Libav* libav = null;
+        unsafe Libav* libav = LibavNative.@new();
         unsafe void DeleteLibav() {
             LibavNative.delete(libav);
+        }
+        public int OpenFile(string path) {
+            return LibavNative.OpenFile(libav, path);
         }
         public int ExtractFrame(long timestamp, int maxThumbSize) {
             return LibavNative.ExtractFrame(libav, timestamp, maxThumbSize);
