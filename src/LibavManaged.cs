@@ -46,8 +46,8 @@ namespace IcarosExtractEngine {
         public void SetSeekFlags(int flags) {
             LibavNative.SetSeekFlags(libav, flags);
         }
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s) {
-            if (s) {
+        protected virtual void Dispose(bool disposing) {
+            if (disposing) {
                 LibavNative.delete(libav);
                 // Cleared so later calls pass null, not the freed pointer.
                 libav = null;
