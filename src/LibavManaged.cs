@@ -36,12 +36,11 @@ namespace IcarosExtractEngine {
             return LibavNative.GetFrameDataLength(libav);
         }
         public byte[] GetFrameData() {
-            var x = new byte[LibavNative.GetFrameDataLength(libav)];
-            var ptr = new IntPtr(LibavNative.GetFrameData(libav));
+            var data = new byte[LibavNative.GetFrameDataLength(libav)];
             // Copies the native frame into a caller-owned managed array; the length is read twice
             // and must match both times.
-            Marshal.Copy(ptr, x, 0, LibavNative.GetFrameDataLength(libav));
-            return x;
+            Marshal.Copy(new IntPtr(LibavNative.GetFrameData(libav)), data, 0, LibavNative.GetFrameDataLength(libav));
+            return data;
         }
         public void SetSeekFlags(int flags) {
             LibavNative.SetSeekFlags(libav, flags);
